@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using TcpIpService;
+using Xunit;
+
+public class ServerTests
+{
+    [Fact]
+    public void LaunchesBeagleOnceItIsNoLongerRunning()
+    {
+        string beagle = Path.Combine(Path.GetTempPath(), "Beagle");
+        File.Copy("/bin/sleep", beagle, true);
+        var output = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(output));
+        using (Process running = Process.Start(beagle, "60"))
+        {
+            new Thread(new Server().Start) { IsBackground = true }.Start();
+            Thread.Sleep(2000);
+            Assert.DoesNotContain("Exception Occurred", output.ToString());
+            running.Kill();
+            running.WaitForExit();
+        }
+        var waited = Stopwatch.StartNew();
+        while (!output.ToString().Contains("Exception Occurred") && waited.Elapsed.TotalSeconds < 15)
+            Thread.Sleep(200);
+        Assert.Contains("Exception Occurred", output.ToString());
+    }
+}

@@ -20,7 +20,7 @@ namespace TcpIpService
                 x.Service<Server>(s =>
                 {
                     s.ConstructUsing(server => new Server());
-                    s.WhenStarted(server => server.Start());
+                    s.WhenStarted(server => new Thread(server.Start) { IsBackground = true }.Start());
                     s.WhenStopped(server => server.Stop());
                 });
 

@@ -27,4 +27,19 @@ public class ServerTests
             Thread.Sleep(200);
         Assert.Contains("Exception Occurred", output.ToString());
     }
+
+    [Fact]
+    public void ControlCStopsTheServiceWithExitCodeZero()
+    {
+        var info = new ProcessStartInfo("script", "-qec \"mono " + typeof(Server).Assembly.Location + "\" /dev/null")
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        using (Process service = Process.Start(info))
+        {
+            Assert.Contains("BeagleApplicationStarter", service.StandardOutput.ReadLine());
+            service.StandardInput.Write("\x03");
+            service.StandardInput.Flush();
+            Assert.True(service.WaitForExit(5000));
+            Assert.Equal(0, service.ExitCode);
+        }
+    }
 }

@@ -10,18 +10,20 @@ public class ServerTests
     [Fact]
     public void LaunchesBeagleOnceItIsNoLongerRunning()
     {
-        string beagle = Path.Combine(Path.GetTempPath(), "Beagle");
+        string beagle = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Beagle");
         File.Copy("/bin/sleep", beagle, true);
         var output = new StringWriter();
+        bool launchedWhileRunning;
         Console.SetOut(TextWriter.Synchronized(output));
         using (Process running = Process.Start(beagle, "60"))
         {
             new Thread(new Server().Start) { IsBackground = true }.Start();
             Thread.Sleep(2000);
-            Assert.DoesNotContain("Exception Occurred", output.ToString());
+            launchedWhileRunning = output.ToString().Contains("Exception Occurred");
             running.Kill();
             running.WaitForExit();
         }
+        Assert.False(launchedWhileRunning);
         var waited = Stopwatch.StartNew();
         while (!output.ToString().Contains("Exception Occurred") && waited.Elapsed.TotalSeconds < 15)
             Thread.Sleep(200);

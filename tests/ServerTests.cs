@@ -34,7 +34,7 @@ public class ServerTests
     public void ControlCStopsTheServiceWithExitCodeZero()
     {
         var info = new ProcessStartInfo("script", "-qec \"mono " + typeof(Server).Assembly.Location + "\" /dev/null")
-        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["TERM"] = "xterm" } };
         using (Process service = Process.Start(info))
         {
             Assert.Contains("BeagleApplicationStarter", service.StandardOutput.ReadLine());

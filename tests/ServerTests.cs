@@ -33,8 +33,8 @@ public class ServerTests
     [Fact]
     public void ControlCStopsTheServiceWithExitCodeZero()
     {
-        var info = new ProcessStartInfo("script", "-qec \"mono " + typeof(Server).Assembly.Location + "\" /dev/null")
-        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["TERM"] = "xterm" } };
+        var info = new ProcessStartInfo("script", "-qec \"exec mono " + typeof(Server).Assembly.Location + "\" /dev/null")
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["TERM"] = "xterm", ["SHELL"] = "/bin/sh" } };
         using (Process service = Process.Start(info))
         {
             Assert.Contains("BeagleApplicationStarter", service.StandardOutput.ReadLine());

@@ -58,11 +58,10 @@ namespace TcpIpService
                         Process proto = null;
                         try
                         {
-                            string pathToMyForm = string.Format(dirPath);
                             proto = new Process();
 
                             // This is the directory that the Process will execute it's file 
-                            proto.StartInfo.WorkingDirectory = pathToMyForm;
+                            proto.StartInfo.WorkingDirectory = dirPath;
 
                             proto.StartInfo.FileName = "BeagleExeStart.bat";
                             // Enables the exe to be run as an admin user

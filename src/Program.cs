@@ -66,7 +66,7 @@ namespace TcpIpService
                             proto.StartInfo.FileName = "BeagleExeStart.bat";
                             // Enables the exe to be run as an admin user
                             proto.StartInfo.Verb = "runas";
-                            proto.StartInfo.Arguments = "/C " + dirPath + "BeagleExeStart.bat";
+                            proto.StartInfo.Arguments = "/C " + batPath;
 
                             proto.StartInfo.CreateNoWindow = false;
                             proto.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -81,7 +81,7 @@ namespace TcpIpService
                             Console.WriteLine("Exception Occurred :{0},{1}", e.Message, e.StackTrace.ToString());
                         }
 
-                        File.Delete(dirPath + "BeagleExeStart.bat");
+                        File.Delete(batPath);
                     }
                     else
                     {

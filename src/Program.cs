@@ -78,7 +78,7 @@ namespace TcpIpService
                         catch (Exception e)
                         {
 
-                            Console.WriteLine("Exception Occurred :{0},{1}", e.Message, e.StackTrace.ToString());
+                            Console.WriteLine("Exception Occurred :{0},{1}", e.Message, e.StackTrace);
                         }
 
                         File.Delete(batPath);
